@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace WpfTransmissionLineMatrixCS
+{
+    public partial class App : Application
+    {
+    }
+}
