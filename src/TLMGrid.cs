@@ -43,9 +43,7 @@ internal class TLMGrid
     public TLMGrid(int dimensions)
     {
         Dimensions = dimensions;
-        IsWall = new bool[dimensions, dimensions];
-        WallReflectionFactor = new decimal[dimensions, dimensions];
-        Restart();
+        ClearAll();
     }
 
     private double DeltaTime
