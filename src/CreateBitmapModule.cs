@@ -42,9 +42,9 @@ static class CreateBitmapModule
         int Blue = 255;
         int Green = (255 << 8);
         int Red = (255 << 16);
-        for (int j = 0; j <= IntegerArray.GetLength(1) - 1; j++)
+        for (int j = 0; j <= IntegerArray.GetLength(0) - 1; j++)
         {
-            for (int i = 0; i <= IntegerArray.GetLength(0) - 1; i++)
+            for (int i = 0; i <= IntegerArray.GetLength(1) - 1; i++)
             {
                 decimal value = IntegerArray[j, i];
                 // Default alpha, kept for white pixels and for values beyond 95% of Amplitude.
@@ -115,7 +115,7 @@ static class CreateBitmapModule
                 if (Gradient > 255) Gradient = 255;
 
 
-                // The order must match the Pbgra32 byte layout: blue, green, red, alpha.
+                // The order must match the Bgra32 byte layout: blue, green, red, alpha.
                 colorformatPixels.Add((byte)Blue);
                 colorformatPixels.Add((byte)Green);
                 colorformatPixels.Add((byte)Red);
@@ -127,18 +127,18 @@ static class CreateBitmapModule
         // 96 dpi maps one pixel to one WPF device-independent unit.
         double dpiX = 96;
         double dpiY = 96;
-        dynamic pixelFormat = PixelFormats.Pbgra32;
+        dynamic pixelFormat = PixelFormats.Bgra32;
 
         //  divide value by 8 because not all pixelFormat is in a single byte - 32 bits = 4 Bytes  ==> 1 Bit represents 1/8 of a Byte
         int bytesPerPixel = (int)Math.Truncate(((double)((dynamic)pixelFormat).BitsPerPixel + 7) / 8d);
 
         //  nr. of bytes of each 'horizontal line'
         //  or: if 32BPP, each horizontal pixel line has 4 byte to discribe the color
-        var stride = bytesPerPixel * IntegerArray.GetLength(0);
+        var stride = bytesPerPixel * IntegerArray.GetLength(1);
 
         // Pixel size is one less than the array in each dimension, so the last column and last row
         // of the buffer, laid out with the full stride, are not shown.
-        var bitmapSource = (dynamic)BitmapSource.Create(IntegerArray.GetLength(0) - 1, IntegerArray.GetLength(1) - 1, dpiX, dpiY, pixelFormat, null, colorformatPixels.ToArray(), stride);
+        var bitmapSource = (dynamic)BitmapSource.Create(IntegerArray.GetLength(1) - 1, IntegerArray.GetLength(0) - 1, dpiX, dpiY, pixelFormat, null, colorformatPixels.ToArray(), stride);
 
         return bitmapSource;
     }
@@ -168,17 +168,17 @@ static class CreateBitmapModule
 
         // Width must not exceed the first array dimension and Height the second, or the indexing
         // below throws.
-        for (int j = 0; j <= Width - 1; j++)
+        for (int i = 0; i <= Height - 1; i++)
         {
-            for (int i = 0; i <= Height - 1; i++)
+            for (int j = 0; j <= Width - 1; j++)
             {
                 // k must be a valid index into SmoothColorList; a negative or too large one throws
                 // ArgumentOutOfRangeException.
                 int k = IntegerArray[j, i];
 
-                colorformatPixels.Add(SmoothColorList[k].R);
-                colorformatPixels.Add(SmoothColorList[k].G);
                 colorformatPixels.Add(SmoothColorList[k].B);
+                colorformatPixels.Add(SmoothColorList[k].G);
+                colorformatPixels.Add(SmoothColorList[k].R);
                 colorformatPixels.Add((byte)255);
             }
         }
