@@ -19,9 +19,6 @@ static class CreateBitmapModule
     public static BitmapSource CreateBitmap(decimal[,] IntegerArray, decimal Amplitude, bool DistinctColorSettings = false)
     {
         sinamplitude = Amplitude;
-        int Width = IntegerArray.GetLength(0);
-        int Height = IntegerArray.GetLength(1);
-
 
         //  set a colour for each pixel (4 values per pixel: B/G/R/Alpha)
 
@@ -127,10 +124,10 @@ static class CreateBitmapModule
         // 96 dpi maps one pixel to one WPF device-independent unit.
         double dpiX = 96;
         double dpiY = 96;
-        dynamic pixelFormat = PixelFormats.Bgra32;
+        PixelFormat pixelFormat = PixelFormats.Bgra32;
 
         //  divide value by 8 because not all pixelFormat is in a single byte - 32 bits = 4 Bytes  ==> 1 Bit represents 1/8 of a Byte
-        int bytesPerPixel = (int)Math.Truncate(((double)((dynamic)pixelFormat).BitsPerPixel + 7) / 8d);
+        int bytesPerPixel = (pixelFormat.BitsPerPixel + 7) / 8;
 
         //  nr. of bytes of each 'horizontal line'
         //  or: if 32BPP, each horizontal pixel line has 4 byte to discribe the color
@@ -138,18 +135,12 @@ static class CreateBitmapModule
 
         // Pixel size is one less than the array in each dimension, so the last column and last row
         // of the buffer, laid out with the full stride, are not shown.
-        var bitmapSource = (dynamic)BitmapSource.Create(IntegerArray.GetLength(1) - 1, IntegerArray.GetLength(0) - 1, dpiX, dpiY, pixelFormat, null, colorformatPixels.ToArray(), stride);
-
-        return bitmapSource;
+        return BitmapSource.Create(IntegerArray.GetLength(1) - 1, IntegerArray.GetLength(0) - 1, dpiX, dpiY, pixelFormat, null, colorformatPixels.ToArray(), stride);
     }
 
 
     public static BitmapSource CreateBitmap(int[,] IntegerArray, int Width, int Height, bool DistinctColorSettings = false)
     {
-        int Width1 = IntegerArray.GetLength(0);
-        int Height1 = IntegerArray.GetLength(1);
-
-
         //  set a colour for each pixel (4 values per pixel: B/G/R/Alpha)
 
         List<byte> colorformatPixels = new List<byte>();
@@ -179,23 +170,21 @@ static class CreateBitmapModule
                 colorformatPixels.Add(SmoothColorList[k].B);
                 colorformatPixels.Add(SmoothColorList[k].G);
                 colorformatPixels.Add(SmoothColorList[k].R);
-                colorformatPixels.Add((byte)255);
+                colorformatPixels.Add(255);
             }
         }
 
         double dpiX = 96;
         double dpiY = 96;
-        dynamic pixelFormat = PixelFormats.Pbgra32;
+        PixelFormat pixelFormat = PixelFormats.Pbgra32;
         //  divide value by 8 because not all pixelFormat is in a single byte - 32 bits = 4 Bytes  ==> 1 Bit represents 1/8 of a Byte
-        int bytesPerPixel = (int)Math.Truncate(((double)((dynamic)pixelFormat).BitsPerPixel + 7) / 8d);
+        int bytesPerPixel = (pixelFormat.BitsPerPixel + 7) / 8;
 
         //  nr. of bytes of each 'horizontal line'
         //  or: if 32BPP, each horizontal pixel line has 4 byte to discribe the color
         var stride = bytesPerPixel * Width;
 
-        var bitmapSource = (dynamic)BitmapSource.Create(Width, Height, dpiX, dpiY, pixelFormat, null, colorformatPixels.ToArray(), stride);
-
-        return bitmapSource;
+        return BitmapSource.Create(Width, Height, dpiX, dpiY, pixelFormat, null, colorformatPixels.ToArray(), stride);
     }
 
     private static List<Color> SmoothColorList = new List<Color>();
