@@ -16,7 +16,7 @@ static class CreateBitmapModule
     /// </summary>
     public static decimal sinamplitude;
 
-    public static BitmapSource CreateBitmap(decimal[,] IntegerArray, decimal Amplitude, bool DistinctColorSettings = false)
+    public static BitmapSource CreateBitmap(decimal[,] DecimalArray, decimal Amplitude, bool DistinctColorSettings = false)
     {
         sinamplitude = Amplitude;
 
@@ -39,11 +39,11 @@ static class CreateBitmapModule
         int Blue = 255;
         int Green = (255 << 8);
         int Red = (255 << 16);
-        for (int j = 0; j <= IntegerArray.GetLength(0) - 1; j++)
+        for (int j = 0; j <= DecimalArray.GetLength(0) - 1; j++)
         {
-            for (int i = 0; i <= IntegerArray.GetLength(1) - 1; i++)
+            for (int i = 0; i <= DecimalArray.GetLength(1) - 1; i++)
             {
-                decimal value = IntegerArray[j, i];
+                decimal value = DecimalArray[j, i];
                 // Default alpha, kept for white pixels and for values beyond 95% of Amplitude.
                 int Gradient = 255;
 
@@ -131,11 +131,11 @@ static class CreateBitmapModule
 
         //  nr. of bytes of each 'horizontal line'
         //  or: if 32BPP, each horizontal pixel line has 4 byte to discribe the color
-        var stride = bytesPerPixel * IntegerArray.GetLength(1);
+        var stride = bytesPerPixel * DecimalArray.GetLength(1);
 
         // Pixel size is one less than the array in each dimension, so the last column and last row
         // of the buffer, laid out with the full stride, are not shown.
-        return BitmapSource.Create(IntegerArray.GetLength(1) - 1, IntegerArray.GetLength(0) - 1, dpiX, dpiY, pixelFormat, null, colorformatPixels.ToArray(), stride);
+        return BitmapSource.Create(DecimalArray.GetLength(1) - 1, DecimalArray.GetLength(0) - 1, dpiX, dpiY, pixelFormat, null, colorformatPixels.ToArray(), stride);
     }
 
 
