@@ -47,7 +47,7 @@ internal static class BresenhamsLineAlgorithm
                 // DeltaX is at least 1 in this branch, so the division is defined. Convert.ToInt32
                 // rounds halves to even: from (0,0) to (4,2) the y values 0, 0.5, 1, 1.5, 2 become
                 // 0, 0, 1, 2, 2.
-                yVal = Convert.ToInt32(P1.Y + (double)DeltaY / (double)DeltaX * (double)my * n);
+                yVal = Convert.ToInt32(P1.Y + (double)DeltaY / DeltaX * my * n);
 
                 //add coordinate to list
                 coordList.Add(new Point(xVal,yVal));
@@ -62,8 +62,8 @@ internal static class BresenhamsLineAlgorithm
                 int yVal = 0;
                 // DeltaY is zero here only when both deltas are zero, so the guard avoids dividing
                 // by zero and the single point returned is P1.
-                xVal = Convert.ToInt32(P1.X + (DeltaY == 0 ? 0 : (double)DeltaX / (double)DeltaY) * (double)mx * n);
-                yVal = Convert.ToInt32(P1.Y + (double)my * n);
+                xVal = Convert.ToInt32(P1.X + (DeltaY == 0 ? 0 : (double)DeltaX / DeltaY) * mx * n);
+                yVal = Convert.ToInt32(P1.Y + my * n);
 
                 //add coordinate to list
                 coordList.Add(new Point(xVal, yVal));
